@@ -11,9 +11,7 @@ using Melreza.WebStore.Registration;
 
 namespace Melreza.WebStore.Extensions
 {
-    /// <summary>
-    /// A service that an extension offers to the platform.
-    /// </summary>
+    /// <summary>A service that an extension offers to the platform.</summary>
     public interface IExtensionService
     {
     }
@@ -47,33 +45,23 @@ namespace Melreza.WebStore.Logging
 
     public class Logger
     {
-        /// <summary>
-        /// Writes the level and the exception's message to standard error.
-        /// </summary>
-        public void Log(LogLevel level, Exception exception)
-        {
-            Console.Error.WriteLine("{0}: {1}", level, exception.Message);
-        }
+        /// <summary>Writes the level and the exception's message to standard error.</summary>
+        public void Log(LogLevel level, Exception exception) => Console.Error.WriteLine("{0}: {1}", level, exception.Message);
     }
 }
 
 namespace Melreza.WebStore.Runtime
 {
-    /// <summary>
-    /// The platform's application: its container, sellers and stores. The last one created is
-    /// <see cref="Current"/>.
-    /// </summary>
+    /// <summary>The platform's application: its container, sellers and stores; the last one created is Current.</summary>
     public class Application
     {
-        private readonly Dictionary<Guid, SellerContext> _sellers = new Dictionary<Guid, SellerContext>();
-        private readonly Dictionary<Guid, StoreContext> _stores = new Dictionary<Guid, StoreContext>();
+        private readonly Dictionary<Guid, SellerContext> _sellers = new();
+        private readonly Dictionary<Guid, StoreContext> _stores = new();
 
         /// <summary>
-        /// Builds the application container from the extensions' application modules; each
-        /// seller's and store's scope is built from their seller and store modules on first use.
+        /// Builds the container from the extensions' application modules; a seller's or store's
+        /// scope is built from their seller or store modules on first use.
         /// </summary>
-        /// <param name="sellerOfStore">The seller of each store, by store id.</param>
-        /// <param name="extensions">The extension assemblies.</param>
         public Application(IDictionary<Guid, Guid> sellerOfStore, params Assembly[] extensions)
         {
             var builder = new ContainerBuilder();
@@ -94,43 +82,25 @@ namespace Melreza.WebStore.Runtime
         }
 
         public static Application Current { get; private set; }
-
-        public IContainer Container { get; private set; }
-
-        public LifetimeScopeProvider LifetimeScopeProvider { get; private set; }
-
-        public SellerContext GetSellerContext(Guid sellerId)
-        {
-            return _sellers[sellerId];
-        }
-
-        public StoreContext GetStoreContext(Guid storeId)
-        {
-            return _stores[storeId];
-        }
+        public IContainer Container { get; }
+        public LifetimeScopeProvider LifetimeScopeProvider { get; }
+        public SellerContext GetSellerContext(Guid sellerId) => _sellers[sellerId];
+        public StoreContext GetStoreContext(Guid storeId) => _stores[storeId];
     }
 
-    /// <summary>
-    /// The platform's other entry point to the same application.
-    /// </summary>
+    /// <summary>The platform's other entry point to the same application.</summary>
     public static class Application2
     {
-        public static Application Current { get { return Application.Current; } }
+        public static Application Current => Application.Current;
     }
 
     public class LifetimeScopeProvider
     {
         private readonly Application _application;
 
-        public LifetimeScopeProvider(Application application)
-        {
-            _application = application;
-        }
+        public LifetimeScopeProvider(Application application) => _application = application;
 
-        /// <summary>
-        /// Gets the store's scope for a store id, else the seller's scope for a seller id, else
-        /// the application container.
-        /// </summary>
+        /// <summary>The store's scope for a store id, else the seller's for a seller id, else the container.</summary>
         public ILifetimeScope GetLifetimeScope(Guid? sellerId, Guid? storeId)
         {
             if (storeId.HasValue)
@@ -149,9 +119,8 @@ namespace Melreza.WebStore.Runtime
             ContentTypeManager = new ContentTypeManager(scope);
         }
 
-        public Lazy<ILifetimeScope> Scope { get; private set; }
-
-        public ContentTypeManager ContentTypeManager { get; private set; }
+        public Lazy<ILifetimeScope> Scope { get; }
+        public ContentTypeManager ContentTypeManager { get; }
     }
 
     public class ContentType
@@ -163,57 +132,35 @@ namespace Melreza.WebStore.Runtime
     {
         private readonly Lazy<ILifetimeScope> _scope;
 
-        public ContentTypeManager(Lazy<ILifetimeScope> scope)
-        {
-            _scope = scope;
-            ContentTypes = new List<ContentType>();
-        }
+        public ContentTypeManager(Lazy<ILifetimeScope> scope) => _scope = scope;
 
         /// <summary>The seller's content types, as of the last update.</summary>
-        public IList<ContentType> ContentTypes { get; private set; }
+        public IList<ContentType> ContentTypes { get; private set; } = new List<ContentType>();
 
         /// <summary>Makes the content types registered in the seller's scope the seller's own.</summary>
-        public void UpdateContentTypes()
-        {
-            ContentTypes = _scope.Value.Resolve<IEnumerable<ContentType>>().ToList();
-        }
+        public void UpdateContentTypes() => ContentTypes = _scope.Value.Resolve<IEnumerable<ContentType>>().ToList();
     }
 
     public class StoreContext
     {
-        public StoreContext(Func<ILifetimeScope> buildScope)
-        {
-            WorkerComponentActivator = new WorkerComponentActivator(buildScope);
-        }
-
-        public WorkerComponentActivator WorkerComponentActivator { get; private set; }
+        public StoreContext(Func<ILifetimeScope> buildScope) => WorkerComponentActivator = new WorkerComponentActivator(buildScope);
+        public WorkerComponentActivator WorkerComponentActivator { get; }
     }
 
-    /// <summary>
-    /// Creates a store's worker components from the store's scope, which it builds on first use.
-    /// </summary>
+    /// <summary>Creates a store's worker components from the store's scope, built on first use.</summary>
     public class WorkerComponentActivator
     {
         private readonly Func<ILifetimeScope> _buildScope;
         private ILifetimeScope _container;
 
-        public WorkerComponentActivator(Func<ILifetimeScope> buildScope)
-        {
-            _buildScope = buildScope;
-        }
-
-        public ILifetimeScope Container { get { return _container ?? (_container = _buildScope()); } }
-
-        public T Activate<T>()
-        {
-            return Container.Resolve<T>();
-        }
+        public WorkerComponentActivator(Func<ILifetimeScope> buildScope) => _buildScope = buildScope;
+        public ILifetimeScope Container => _container ??= _buildScope();
+        public T Activate<T>() => Container.Resolve<T>();
 
         /// <summary>Disposes the store's scope, so that the next use builds it again.</summary>
         public void ResetContainer()
         {
-            if (_container != null)
-                _container.Dispose();
+            _container?.Dispose();
             _container = null;
         }
     }
@@ -237,25 +184,18 @@ namespace Melreza.WebStore.Runtime
 
         private UnitOfWorkContext()
         {
-            Logger = new Logger();
         }
 
-        public UnitOfWorkContext(Guid storeId, ConstructorType type) : this()
+        public UnitOfWorkContext(Guid storeId, ConstructorType type)
         {
             StoreContext = Application.Current.GetStoreContext(storeId);
             _previous = _current;
             _current = this;
         }
 
-        public static UnitOfWorkContext Current { get { return _current ?? _application; } }
-
-        public StoreContext StoreContext { get; private set; }
-
-        public Logger Logger { get; private set; }
-
-        public void Dispose()
-        {
-            _current = _previous;
-        }
+        public static UnitOfWorkContext Current => _current ?? _application;
+        public StoreContext StoreContext { get; }
+        public Logger Logger { get; } = new Logger();
+        public void Dispose() => _current = _previous;
     }
 }
