@@ -55,14 +55,15 @@ namespace Melreza.WebStore.Extensions.TestHelper.www
                 UnitOfWorkContext.Current.Logger.Log(Logging.LogLevel.Critical, e);
                 throw new FaultException(e.Message);
             }
-        }		
-		 /// <summary>
+        }
+
+        /// <summary>
         /// Ensures the runtime scope initialized in the Lifetime Scope Provider.
         /// </summary>
         /// <param name="sellerId">The seller's id.</param>
         /// <param name="storeId">The store's id.</param>
         [OperationContract]
-        public void EnsureRuntimeScopeInitialized(Guid? sellerId,Guid? storeId)
+        public void EnsureRuntimeScopeInitialized(Guid? sellerId, Guid? storeId)
         {
             try
             {
