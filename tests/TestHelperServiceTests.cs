@@ -87,7 +87,7 @@ namespace Melreza.WebStore.Extensions.TestHelper.Tests
         public void EnsureRuntimeScopeInitializedBuildsScopeAtCall(bool store)
         {
             var builders = store ? DynamicStoreModule.RegistrationBuilders : DynamicSellerModule.RegistrationBuilders;
-            Guid? storeId = store ? _storeId : (Guid?)null;
+            Guid? storeId = store ? _storeId : null;
             builders.Add(b => b.RegisterType<Worker>());
             var service = (TestHelperService)StartHost();
 
